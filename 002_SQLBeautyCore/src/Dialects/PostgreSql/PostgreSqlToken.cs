@@ -1,0 +1,42 @@
+namespace SQLBeauty.Core.Dialects.PostgreSql
+{
+    public enum PostgreSqlTokenKind
+    {
+        Whitespace,
+        LineComment,
+        BlockComment,
+        StringLiteral,         // '...'
+        EscapeString,           // E'...'
+        NStringLiteral,         // N'...'
+        HexString,              // X'...'
+        UnicodeString,          // U'...'
+        DollarQuotedString,     // $tag$...$tag$
+        QuotedIdentifier,       // "name"
+        Number,                 // 12, 12.3, 1.5e-7
+        Atom,
+        SatType,
+        ParameterMarker,        // $1, $2, :var, @var
+        Operator,
+        Punctuation,            // , ( ) ; { }
+        ReservedKeyword,        // SELECT, FROM, ...
+        RegularIdentifier,      // user identifier
+        Unknown,
+        EndOfFile
+    }
+
+    public struct PostgreSqlToken
+    {
+        public PostgreSqlTokenKind Kind { get; }
+        public string Text { get; }
+        public int Line { get; }
+        public int Column { get; }
+        public int Position { get; }
+
+        public PostgreSqlToken(PostgreSqlTokenKind kind, string text, int line, int column, int position)
+        { Kind = kind; Text = text; Line = line; Column = column; Position = position; }
+
+        public override string ToString()
+            => string.Format("[{0} @ L{1}C{2}] {3}", Kind, Line, Column,
+                Text == null ? "(null)" : (Text.Length > 40 ? Text.Substring(0, 40) + "..." : Text));
+    }
+}

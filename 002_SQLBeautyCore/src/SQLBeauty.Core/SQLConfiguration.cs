@@ -1,0 +1,5 @@
+namespace SQLBeauty.Core
+{
+    public enum CommaPosition { Trailing, Leading }
+    public enum AndOrPosition { Trailing, Leading }
+}
