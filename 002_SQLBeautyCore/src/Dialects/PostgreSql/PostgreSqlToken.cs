@@ -1,29 +1,5 @@
 namespace SQLBeauty.Core.Dialects.PostgreSql
 {
-    public enum PostgreSqlTokenKind
-    {
-        Whitespace,
-        LineComment,
-        BlockComment,
-        StringLiteral,         // '...'
-        EscapeString,           // E'...'
-        NStringLiteral,         // N'...'
-        HexString,              // X'...'
-        UnicodeString,          // U'...'
-        DollarQuotedString,     // $tag$...$tag$
-        QuotedIdentifier,       // "name"
-        Number,                 // 12, 12.3, 1.5e-7
-        Atom,
-        SatType,
-        ParameterMarker,        // $1, $2, :var, @var
-        Operator,
-        Punctuation,            // , ( ) ; { }
-        ReservedKeyword,        // SELECT, FROM, ...
-        RegularIdentifier,      // user identifier
-        Unknown,
-        EndOfFile
-    }
-
     public struct PostgreSqlToken
     {
         public PostgreSqlTokenKind Kind { get; }

@@ -104,25 +104,4 @@ namespace SQLBeauty.Core.Dialects.SQLite
         public static bool IsFunction(string word)
             => !string.IsNullOrEmpty(word) && Functions.Contains(word);
     }
-
-    /// <summary>Token kinds for SQLite dialect.</summary>
-    public enum SQLiteTokenKind
-    {
-        Whitespace,
-        LineComment,
-        BlockComment,
-        StringLiteral,
-        ReservedKeyword,
-        RegularIdentifier,
-        Number,
-        QuotedIdentifier,
-        BracketIdentifier,
-        BacktickIdentifier,
-        BlobLiteral,          // X'...'
-        Variable,
-        Operator,
-        Punctuation,
-        Unknown,
-        EndOfFile
-    }
 }

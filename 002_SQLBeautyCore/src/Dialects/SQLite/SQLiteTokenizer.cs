@@ -279,8 +279,8 @@ namespace SQLBeauty.Core.Dialects.SQLite
             }
             string text = sb.ToString();
             SQLiteTokenKind kind = SQLiteKeywords.IsReserved(text)
-                ? SQLiteTokenKind.ReservedKeyword
-                : SQLiteTokenKind.RegularIdentifier;
+                ? SQLiteTokenKind.Keyword
+                : SQLiteTokenKind.Identifier;
             return new SQLiteToken(kind, text, startLine, startCol, startPos);
         }
 

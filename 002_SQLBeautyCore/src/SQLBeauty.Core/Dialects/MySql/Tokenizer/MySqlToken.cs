@@ -1,0 +1,17 @@
+namespace SQLBeauty.Core.Dialects.MySql
+{
+    public struct MySqlToken
+    {
+        public MySqlTokenKind Kind { get; }
+        public string Text { get; }
+        public int Line { get; }
+        public int Column { get; }
+        public int Position { get; }
+
+        public MySqlToken(MySqlTokenKind kind, string text, int line, int column, int position)
+        { Kind = kind; Text = text; Line = line; Column = column; Position = position; }
+
+        public override string ToString()
+            => string.Format("[{0} @ L{1}C{2}] {3}", Kind, Line, Column, Text);
+    }
+}
