@@ -16,6 +16,12 @@ namespace SQLBeauty.App.Io
         /// <summary>BOM 付き UTF-16 BE のプリアンブル</summary>
         private static readonly byte[] BomUtf16Be = new byte[] { 0xFE, 0xFF };
 
+        static EncodingHelper()
+        {
+            // Mono などコードページ 20932 (EUC-JP) を持たない環境向けに、プロバイダを一度だけ登録する。
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         /// <summary>
         /// バイト列をどの文字コードとして解釈すべきかを判定する。
         /// BOM があればそれを最優先し、なければ UTF-8 として
