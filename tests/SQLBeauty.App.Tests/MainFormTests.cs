@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using SQLBeauty.App.Controls;
@@ -130,6 +132,57 @@ namespace SQLBeauty.App.Tests
                 }
 
                 Assert.Equal("SELECT 1;", output.Text.Trim());
+            }
+        }
+
+        private static void Drop(SqlEditor editor, string path)
+        {
+            var data = new DataObject(DataFormats.FileDrop, new[] { path });
+            typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[]
+            {
+                new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy)
+            });
+        }
+
+        [Fact]
+        public void DroppedFile_OpensInItsEncodingAndSavesBackWithItsLineEndings()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "SQLBeautyTests-" + Guid.NewGuid().ToString("N") + ".sql");
+            Encoding eucJp = Encoding.GetEncoding(20932);
+            File.WriteAllBytes(path, eucJp.GetBytes("-- 社員の一覧\r\nselect 名前\r\n"));
+            try
+            {
+                using (var form = new MainForm())
+                {
+                    SqlEditor input = Editor(form, "inputEditor");
+                    input.Text = "old";
+                    Drop(input, path);
+
+                    Assert.Equal("-- 社員の一覧\r\nselect 名前\r\n", input.Text);
+                    Assert.Equal("EUC-JP", Item(form, "lblEncoding").Text);
+                    Assert.StartsWith(Path.GetFileName(path), form.Text);
+
+                    input.AppendText("from 社員\n");
+                    Item(form, "btnSave").PerformClick();
+                    Assert.Equal(eucJp.GetBytes("-- 社員の一覧\r\nselect 名前\r\nfrom 社員\r\n"), File.ReadAllBytes(path));
+                }
+
+                var settings = AppSettings.CreateDefault();
+                settings.Behavior.FileDropMode = FileDropMode.Append;
+                SettingsManager.Save(settings, _path);
+                using (var form = new MainForm())
+                {
+                    SqlEditor input = Editor(form, "inputEditor");
+                    input.Text = "-- before\r\n";
+                    Drop(input, path);
+
+                    Assert.Equal("-- before\r\n-- 社員の一覧\r\nselect 名前\r\nfrom 社員\r\n", input.Text);
+                    Assert.Equal("UTF-8", Item(form, "lblEncoding").Text);
+                }
+            }
+            finally
+            {
+                File.Delete(path);
             }
         }
 

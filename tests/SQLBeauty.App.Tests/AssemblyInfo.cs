@@ -1,0 +1,4 @@
+using Xunit;
+
+// Mono's Windows Forms is not safe to use from several threads at once: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
