@@ -125,7 +125,7 @@ namespace SQLBeauty.App.Forms
 
             // ---- ステータスバー ----
             this.lblEncoding.Name = "lblEncoding";
-            this.lblEncoding.Text = "UTF-8";
+            this.lblEncoding.BorderSides = ToolStripStatusLabelBorderSides.Right;
             this.lblStatus.Name = "lblStatus";
             this.lblStatus.Spring = true;
             this.lblStatus.TextAlign = ContentAlignment.MiddleLeft;

@@ -49,8 +49,7 @@ namespace SQLBeauty.App.Forms
                 DialectFactory.AllDialectIds, id => string.Equals(id, startup, StringComparison.OrdinalIgnoreCase));
 
             btnAutoFormat.Checked = _settings.AutoFormat;
-            _fileEncoding = EncodingHelper.ToEncoding(_settings.Io.DefaultSaveEncoding);
-            lblEncoding.Text = EncodingHelper.DescribeEncoding(_fileEncoding);
+            lblEncoding.Text = EncodingHelper.DescribeEncoding(EncodingHelper.ToEncoding(_settings.Io.DefaultSaveEncoding));
         }
 
         private string SelectedDialectId => DialectFactory.AllDialectIds[Math.Max(0, cmbDialect.SelectedIndex)];
