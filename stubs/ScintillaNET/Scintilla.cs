@@ -99,7 +99,7 @@ namespace ScintillaNET
 
         public void MarkerDeleteAll(int marker)
         {
-            _markers.RemoveWhere(m => marker < 0 || m.Value == marker);
+            _markers.RemoveWhere(m => m.Value == marker);
         }
 
         public void GotoPosition(int position)
