@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using SQLBeauty.Core;
 using SQLBeauty.Core.Dialects;
+using SQLBeauty.Core.Dialects.SQLite;
 using Xunit;
 
 namespace SQLBeauty.Core.Tests
@@ -75,6 +77,36 @@ namespace SQLBeauty.Core.Tests
                 "SELECT q'[it's]' AS txt, e.ename FROM emp e WHERE e.deptno = 10; "
                 + "BEGIN UPDATE emp SET sal = sal * 1.1 WHERE empno = 7369; COMMIT; END;\n/\nset serveroutput on",
                 Run("oracle", sql, true).FormattedSql);
+        }
+
+        [Theory]
+        [InlineData("mysql")]
+        [InlineData("sqlite")]
+        [InlineData("postgresql")]
+        [InlineData("oracle")]
+        public void OuterJoinsStayWholeAndTrailingAndOrBreaksAfterTheConnective(string id)
+        {
+            var options = new FormatOptions { AndOrPosition = AndOrPosition.Trailing };
+            Assert.Equal(
+                "SELECT a.id\nFROM a\n    LEFT OUTER JOIN b ON a.id = b.id\nWHERE a.x = 1 AND\n    b.y = 2 OR\n    b.z = 3\n",
+                Run(id, "select a.id from a left outer join b on a.id = b.id where a.x = 1 and b.y = 2 or b.z = 3", false, options).FormattedSql);
+        }
+
+        [Theory]
+        [InlineData("mysql")]
+        [InlineData("postgresql")]
+        public void LeftAndRightStringFunctionsStayInTheSelectList(string id)
+        {
+            Assert.Equal(
+                "SELECT id,\n    LEFT(name, 3),\n    RIGHT(name, 2)\nFROM a\n",
+                Run(id, "select id, left(name, 3), right(name, 2) from a", false).FormattedSql);
+        }
+
+        [Fact]
+        public void SQLite_BareQuestionMarkIsAPlaceholder()
+        {
+            var tokens = new SQLiteTokenizer().Tokenize("select * from t where a = ? and b = ?");
+            Assert.Equal(2, tokens.Count(t => t.Kind == SQLiteTokenKind.Variable && t.Text == "?"));
         }
 
         [Theory]

@@ -32,7 +32,7 @@ namespace SQLBeauty.Core.Dialects
 
         private static readonly HashSet<string> JoinKeywords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "JOIN", "INNER", "LEFT", "RIGHT", "FULL", "CROSS", "STRAIGHT_JOIN", "NATURAL",
+            "JOIN", "INNER", "LEFT", "RIGHT", "FULL", "OUTER", "CROSS", "STRAIGHT_JOIN", "NATURAL",
         };
 
         private static readonly HashSet<string> UnionKeywords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
@@ -666,6 +666,12 @@ namespace SQLBeauty.Core.Dialects
 
                     this._sb.Append(text);
                     this._atLineStart = false;
+                    if (this._options.AndOrPosition == AndOrPosition.Trailing)
+                    {
+                        this.NewLine();
+                        this.WriteIndent(1);
+                    }
+
                     return;
                 }
 
@@ -682,7 +688,8 @@ namespace SQLBeauty.Core.Dialects
                     return;
                 }
 
-                if (JoinKeywords.Contains(word) && this._parenDepth == 0)
+                if (JoinKeywords.Contains(word) && this._parenDepth == 0
+                    && !((word == "LEFT" || word == "RIGHT") && IsNextTokenOpenParen(all, idx)))
                 {
                     var chainedToPriorJoin = this._hasPrev
                         && this._prev.Kind == MySqlTokenKind.Keyword
@@ -910,6 +917,23 @@ namespace SQLBeauty.Core.Dialects
                     }
 
                     return kind == MySqlTokenKind.Keyword && string.Equals(all[i].Text, "BY", StringComparison.OrdinalIgnoreCase);
+                }
+
+                return false;
+            }
+
+            /// <summary>
+            /// True when the next non-whitespace token is an opening
+            /// parenthesis, so LEFT/RIGHT is the string function, not a join.
+            /// </summary>
+            private static bool IsNextTokenOpenParen(IList<MySqlToken> all, int idx)
+            {
+                for (var i = idx + 1; i < all.Count; i++)
+                {
+                    if (all[i].Kind != MySqlTokenKind.Whitespace)
+                    {
+                        return all[i].Text == "(";
+                    }
                 }
 
                 return false;

@@ -75,11 +75,10 @@ namespace SQLBeauty.Core.Dialects.SQLite
                     continue;
                 }
                 if ((c == ':' || c == '@' || c == '$' || c == '?')
-                    && _pos + 1 < _src.Length)
+                    && (c == '?' || _pos + 1 < _src.Length))
                 {
                     bool isParam = c == '?'
-                        ? IsDigit(_src[_pos + 1])
-                        : IsIdentifierPart(_src[_pos + 1]);
+                        || IsIdentifierPart(_src[_pos + 1]);
                     if (isParam)
                     {
                         result.Add(ConsumeParameter(startLine, startCol, startPos));

@@ -112,7 +112,7 @@ namespace SQLBeauty.Core.Dialects
 
         private static readonly HashSet<string> JoinKeywords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "JOIN", "INNER", "LEFT", "RIGHT", "FULL", "CROSS", "NATURAL"
+            "JOIN", "INNER", "LEFT", "RIGHT", "FULL", "OUTER", "CROSS", "NATURAL"
         };
 
         private static readonly HashSet<string> UnionKeywords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
@@ -512,6 +512,11 @@ namespace SQLBeauty.Core.Dialects
                     }
                     _sb.Append(text);
                     _atLineStart = false;
+                    if (_options.AndOrPosition == AndOrPosition.Trailing)
+                    {
+                        NewLine();
+                        WriteIndent(1);
+                    }
                     return;
                 }
 

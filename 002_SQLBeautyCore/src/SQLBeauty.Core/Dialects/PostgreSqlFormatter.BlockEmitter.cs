@@ -314,6 +314,10 @@ namespace SQLBeauty.Core.Dialects {
 
                     _sb.Append(text);
                     _atLineStart = false;
+                    if (_options.AndOrPosition == AndOrPosition.Trailing) {
+                        NewLine();
+                        WriteIndent(1);
+                    }
                     return;
                 }
 
@@ -329,7 +333,8 @@ namespace SQLBeauty.Core.Dialects {
                     return;
                 }
 
-                if (JoinKeywords.Contains(upper) && _parenDepth == 0) {
+                if (JoinKeywords.Contains(upper) && _parenDepth == 0
+                        && !((upper == "LEFT" || upper == "RIGHT") && IsNextTokenOpenParen(all, idx))) {
                     bool chained = _hasPrev &&
                             _prev.Kind == PostgreSqlTokenKind.Keyword &&
                             JoinKeywords.Contains(_prev.Text.ToUpperInvariant()) &&
@@ -515,6 +520,17 @@ namespace SQLBeauty.Core.Dialects {
 
                     return t.Kind == PostgreSqlTokenKind.Keyword &&
                             String.Equals(t.Text, "BY", StringComparison.OrdinalIgnoreCase);
+                }
+
+                return false;
+            }
+
+            // LEFT/RIGHT followed by "(" is the string function, not a join
+            private static bool IsNextTokenOpenParen(IList<PostgreSqlToken> all, int idx) {
+                for (int i = idx + 1; i < all.Count; i++) {
+                    if (all[i].Kind != PostgreSqlTokenKind.Whitespace) {
+                        return all[i].Text == "(";
+                    }
                 }
 
                 return false;

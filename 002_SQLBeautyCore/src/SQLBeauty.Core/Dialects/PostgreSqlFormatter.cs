@@ -42,6 +42,7 @@ namespace SQLBeauty.Core.Dialects {
             "LEFT",
             "RIGHT",
             "FULL",
+            "OUTER",
             "CROSS",
             "NATURAL",
             "LATERAL"

@@ -428,6 +428,11 @@ namespace SQLBeauty.Core.Dialects
 
                     _sb.Append(text);
                     _atLineStart = false;
+                    if (_options.AndOrPosition == AndOrPosition.Trailing)
+                    {
+                        NewLine();
+                        WriteIndent(1);
+                    }
                     return;
                 }
 
@@ -935,7 +940,7 @@ namespace SQLBeauty.Core.Dialects
             StringComparer.OrdinalIgnoreCase);
 
         private static readonly HashSet<string> JoinKeywords = new HashSet<string>(
-            new[] { "JOIN", "INNER", "LEFT", "RIGHT", "FULL", "CROSS", "NATURAL" },
+            new[] { "JOIN", "INNER", "LEFT", "RIGHT", "FULL", "OUTER", "CROSS", "NATURAL" },
             StringComparer.OrdinalIgnoreCase);
 
         private static readonly HashSet<string> UnionKeywords = new HashSet<string>(
