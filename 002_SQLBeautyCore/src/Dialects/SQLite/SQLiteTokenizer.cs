@@ -74,16 +74,11 @@ namespace SQLBeauty.Core.Dialects.SQLite
                     result.Add(new SQLiteToken(SQLiteTokenKind.Punctuation, "[", startLine, startCol, startPos));
                     continue;
                 }
-                if ((c == ':' || c == '@' || c == '$' || c == '?')
-                    && (c == '?' || _pos + 1 < _src.Length))
+                if (c == '?' || ((c == ':' || c == '@' || c == '$')
+                    && _pos + 1 < _src.Length && IsIdentifierPart(_src[_pos + 1])))
                 {
-                    bool isParam = c == '?'
-                        || IsIdentifierPart(_src[_pos + 1]);
-                    if (isParam)
-                    {
-                        result.Add(ConsumeParameter(startLine, startCol, startPos));
-                        continue;
-                    }
+                    result.Add(ConsumeParameter(startLine, startCol, startPos));
+                    continue;
                 }
                 if (IsDigit(c) || (c == '.' && _pos + 1 < _src.Length && IsDigit(_src[_pos + 1])))
                 {
@@ -307,7 +302,7 @@ namespace SQLBeauty.Core.Dialects.SQLite
             {
                 case '+': case '-': case '*': case '/': case '%':
                 case '<': case '>': case '=': case '!':
-                case '&': case '|': case '~': case '.': case '?':
+                case '&': case '|': case '~': case '.':
                     Advance(); return ch.ToString();
             }
             return null;
