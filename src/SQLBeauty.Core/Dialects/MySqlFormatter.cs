@@ -1059,10 +1059,6 @@ namespace SQLBeauty.Core.Dialects
                 }
 
                 this._atLineStart = depth == 0;
-                if (depth > 0)
-                {
-                    this._atLineStart = false;
-                }
             }
 
             private static bool IsFunctionCallOpen(MySqlToken prev)

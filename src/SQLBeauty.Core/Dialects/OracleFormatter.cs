@@ -849,7 +849,6 @@ namespace SQLBeauty.Core.Dialects
                     _sb.Append(_indentUnit);
                 }
                 _atLineStart = total == 0;
-                if (total > 0) _atLineStart = false;
             }
 
             private static bool IsFunctionCallOpen(OracleToken prev)

@@ -640,10 +640,6 @@ namespace SQLBeauty.Core.Dialects {
                 }
 
                 _atLineStart = depth == 0;
-
-                if (depth > 0) {
-                    _atLineStart = false;
-                }
             }
 
             private static bool IsFunctionCallOpen(PostgreSqlToken prev) {
