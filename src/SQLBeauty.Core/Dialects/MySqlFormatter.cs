@@ -417,10 +417,9 @@ namespace SQLBeauty.Core.Dialects
                             // A comma inside a detached column/key list starts
                             // the next entry at the list's own indentation;
                             // other list items get one more level.
-                            var breakComma = this._parenStack.Count > 0
-                                ? this._parenStack.Peek() == ParenKind.ColumnList
-                                : false;
-                            this.WriteIndent(breakComma ? 0 : 1);
+                            var inColumnList = this._parenStack.Count > 0
+                                && this._parenStack.Peek() == ParenKind.ColumnList;
+                            this.WriteIndent(inColumnList ? 0 : 1);
                         }
 
                         if (this._inAlterTable

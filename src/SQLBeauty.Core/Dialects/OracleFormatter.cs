@@ -215,8 +215,7 @@ namespace SQLBeauty.Core.Dialects
                     if (t.Kind == OracleTokenKind.EndOfFile) break;
                     EmitToken(t, tokens, i);
                 }
-                string result = _sb.ToString().TrimEnd();
-                return result + Environment.NewLine;
+                return _sb.ToString().TrimEnd() + Environment.NewLine;
             }
 
             private void EmitToken(OracleToken t, IList<OracleToken> all, int idx)
@@ -249,8 +248,7 @@ namespace SQLBeauty.Core.Dialects
                         EmitPunctuation(t, text);
                         break;
                     case OracleTokenKind.Operator:
-                        bool isAttr = IsAttributeIndicator(all, idx);
-                        EmitOperator(t, text, isAttr);
+                        EmitOperator(t, text, IsAttributeIndicator(all, idx));
                         break;
                     case OracleTokenKind.Keyword:
                         EmitKeyword(t, text, all, idx);
@@ -643,7 +641,7 @@ namespace SQLBeauty.Core.Dialects
                 if (upper == "END")
                 {
                     string nextWord = NextWordUpper(all, idx);
-                    bool compound = nextWord != null && SQLBeauty.Core.Dialects.Formatting.ContextKeywords.CompoundEndQualifiers.Contains(nextWord);
+                    bool compound = nextWord != null && ContextKeywords.CompoundEndQualifiers.Contains(nextWord);
 
                     if (nextWord == "CASE")
                     {
@@ -675,7 +673,7 @@ namespace SQLBeauty.Core.Dialects
                 // インデントを増やさない。
                 if (upper == "BEGIN" && _parenDepth == 0)
                 {
-                    if (SQLBeauty.Core.Dialects.Formatting.ContextKeywords.TransactionBeginFollowers.Contains(NextWordUpper(all, idx) ?? string.Empty))
+                    if (ContextKeywords.TransactionBeginFollowers.Contains(NextWordUpper(all, idx) ?? string.Empty))
                     {
                         NewLineIfNotEmpty();
                         _indent = _blockDepth;
@@ -918,17 +916,17 @@ namespace SQLBeauty.Core.Dialects
                         continue;
                     }
 
-                    bool isAttr = OracleFormatter.IsAttributeIndicator(tokens, i);
+                    bool isAttr = IsAttributeIndicator(tokens, i);
 
                     if (t.Kind == OracleTokenKind.Keyword
                         || (glueNext && t.Kind == OracleTokenKind.Identifier))
                     {
-                        text = OracleFormatter.ApplyKeywordCase(t.Text, _options);
+                        text = ApplyKeywordCase(t.Text, _options);
                     }
 
                     // glueNext が true の場合は、直前の Operator (%) と次の letter token の間に空白を付与しない。
                     bool needsSpace = _hasPrev && !isAttr && !glueNext && NeedsSpaceBetween(_prev, t);
-                    if (_hasPrev && needsSpace)
+                    if (needsSpace)
                     {
                         _sb.Append(' ');
                     }

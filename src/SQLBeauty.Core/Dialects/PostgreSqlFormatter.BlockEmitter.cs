@@ -56,7 +56,7 @@ namespace SQLBeauty.Core.Dialects {
                     i++;
                 }
 
-                return PostgreSqlFormatter.TrimEndKeeping(_sb, _verbatimEnd) + Environment.NewLine;
+                return TrimEndKeeping(_sb, _verbatimEnd) + Environment.NewLine;
             }
 
             private void EmitToken(PostgreSqlToken t, IList<PostgreSqlToken> all, int idx) {
@@ -84,7 +84,7 @@ namespace SQLBeauty.Core.Dialects {
                         break;
 
                     case PostgreSqlTokenKind.StringLiteral:
-                        if (PostgreSqlFormatter.IsStringContinuation(all, idx)) {
+                        if (IsStringContinuation(all, idx)) {
                             NewLineIfNotEmpty();
                             WriteIndent(1);
                             _sb.Append(text);
@@ -589,7 +589,7 @@ namespace SQLBeauty.Core.Dialects {
 
                 if (_hasPrev &&
                         _prev.Kind == PostgreSqlTokenKind.Operator &&
-                        PostgreSqlFormatter.IsTightOperator(_prev.Text)) {
+                        IsTightOperator(_prev.Text)) {
                     return;
                 }
 

@@ -54,7 +54,7 @@ namespace SQLBeauty.Core.Dialects {
                         text = ApplyKeywordCase(t.Text, _options);
                     }
 
-                    if (verbatimJustEmitted || (t.Kind == PostgreSqlTokenKind.StringLiteral && PostgreSqlFormatter.IsStringContinuation(tokens, i))) {
+                    if (verbatimJustEmitted || (t.Kind == PostgreSqlTokenKind.StringLiteral && IsStringContinuation(tokens, i))) {
                         if (_sb.Length > 0) {
                             _sb.Append(Environment.NewLine);
                         }
@@ -70,8 +70,7 @@ namespace SQLBeauty.Core.Dialects {
                     _hasPrev = true;
                 }
 
-                string result = PostgreSqlFormatter.TrimEndKeeping(_sb, verbatimEnd);
-                return result.TrimStart();
+                return TrimEndKeeping(_sb, verbatimEnd).TrimStart();
             }
 
             private static bool NeedsSpaceBetween(PostgreSqlToken prev, PostgreSqlToken curr) {
