@@ -64,7 +64,6 @@ namespace SQLBeauty.Core.Dialects
         }
 
         // ===============================================================
-        // 概念: Domain Logic + Single Responsibility Principle
         // トークン分類 (属性指示子判定)。エミッタと分類の責務を分離する。
         // ===============================================================
         private static bool IsAttributeIndicator(IList<OracleToken> all, int idx)
@@ -145,7 +144,6 @@ namespace SQLBeauty.Core.Dialects
         private static readonly HashSet<string> AddListBlockers = AddBlockers.Combine();
 
         // ===============================================================
-        // 概念: GoF Builder + 文脈規則
         // Oracle 専用エミッタ。1 パスでトークンを走査しながら出力バッファを組み立てる。
         // ===============================================================
         private sealed class BlockEmitter
@@ -861,7 +859,6 @@ namespace SQLBeauty.Core.Dialects
             }
         }
         // ===============================================================
-        // 概念: 1 行整形
         // 「1 行整形」では各トークンを改行せずに空白で繋ぐ単純なエミッタを用いる。
         // ===============================================================
         private sealed class OneLineEmitter
