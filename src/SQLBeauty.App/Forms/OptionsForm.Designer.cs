@@ -52,7 +52,7 @@ namespace SQLBeauty.App.Forms
         private Label lblMaxLineWidth;
         private NumericUpDown numMaxLineWidth;
 
-        private Label lblPhase1Note;
+        private Label lblFormatRulesNote;
 
         private GroupBox grpFont;
         private Label lblFontName;
@@ -99,7 +99,7 @@ namespace SQLBeauty.App.Forms
         private GroupBox grpTrayResident;
         private CheckBox chkTrayResident;
 
-        private Label lblBehaviorPhase1Note;
+        private Label lblBehaviorNote;
 
         private Button btnOk;
         private Button btnCancel;
@@ -159,7 +159,7 @@ namespace SQLBeauty.App.Forms
             this.lblMaxLineWidth = new Label();
             this.numMaxLineWidth = new NumericUpDown();
 
-            this.lblPhase1Note = new Label();
+            this.lblFormatRulesNote = new Label();
 
             // 表示タブ
             this.grpFont = new GroupBox();
@@ -208,7 +208,7 @@ namespace SQLBeauty.App.Forms
             this.grpTrayResident = new GroupBox();
             this.chkTrayResident = new CheckBox();
 
-            this.lblBehaviorPhase1Note = new Label();
+            this.lblBehaviorNote = new Label();
 
             this.btnOk = new Button();
             this.btnCancel = new Button();
@@ -360,11 +360,11 @@ namespace SQLBeauty.App.Forms
             this.numMaxLineWidth.Value = 100;
             this.numMaxLineWidth.Enabled = false;
 
-            this.lblPhase1Note.Text = "Phase 1 (T-SQL) では Microsoft.SqlServer.TransactSql.ScriptDom の機能範囲で動作します。"
+            this.lblFormatRulesNote.Text = "Phase 1 (T-SQL) では Microsoft.SqlServer.TransactSql.ScriptDom の機能範囲で動作します。"
                 + "\r\n「Phase 1: ...」と表記された項目は今リリースでは設定値が反映されません。";
-            this.lblPhase1Note.Location = new Point(12, 297);
-            this.lblPhase1Note.Size = new Size(752, 40);
-            this.lblPhase1Note.ForeColor = Color.DimGray;
+            this.lblFormatRulesNote.Location = new Point(12, 297);
+            this.lblFormatRulesNote.Size = new Size(752, 40);
+            this.lblFormatRulesNote.ForeColor = Color.DimGray;
 
             this.tabFormatRules.Text = "整形ルール";
             this.tabFormatRules.Location = new Point(4, 24);
@@ -376,7 +376,7 @@ namespace SQLBeauty.App.Forms
             this.tabFormatRules.Controls.Add(this.grpAndOr);
             this.tabFormatRules.Controls.Add(this.grpExpand);
             this.tabFormatRules.Controls.Add(this.grpLineWidth);
-            this.tabFormatRules.Controls.Add(this.lblPhase1Note);
+            this.tabFormatRules.Controls.Add(this.lblFormatRulesNote);
 
             // ---- 表示タブ ----
             this.grpFont.Text = "フォント";
@@ -510,11 +510,11 @@ namespace SQLBeauty.App.Forms
             this.chkTrayResident.AutoSize = true;
             this.chkTrayResident.Enabled = false;
 
-            this.lblBehaviorPhase1Note.Text = "Phase 1 では T-SQL のみ整形可能です。それ以外の方言を起動時の既定にすると、"
+            this.lblBehaviorNote.Text = "Phase 1 では T-SQL のみ整形可能です。それ以外の方言を起動時の既定にすると、"
                 + "\r\n整形実行時に「未対応の DBMS」案内ダイアログが表示されます。";
-            this.lblBehaviorPhase1Note.Location = new Point(12, 332);
-            this.lblBehaviorPhase1Note.Size = new Size(752, 40);
-            this.lblBehaviorPhase1Note.ForeColor = Color.DimGray;
+            this.lblBehaviorNote.Location = new Point(12, 332);
+            this.lblBehaviorNote.Size = new Size(752, 40);
+            this.lblBehaviorNote.ForeColor = Color.DimGray;
 
             this.tabBehavior.Text = "動作";
             this.tabBehavior.Location = new Point(4, 24);
@@ -523,7 +523,7 @@ namespace SQLBeauty.App.Forms
             this.tabBehavior.Controls.Add(this.grpAutoFormatBehavior);
             this.tabBehavior.Controls.Add(this.grpFileDropMode);
             this.tabBehavior.Controls.Add(this.grpTrayResident);
-            this.tabBehavior.Controls.Add(this.lblBehaviorPhase1Note);
+            this.tabBehavior.Controls.Add(this.lblBehaviorNote);
 
             // ---- ダイアログ全体 ----
             this.tabControl.Location = new Point(0, 0);
