@@ -171,6 +171,9 @@ namespace ScintillaNET
                 }
             }
 
+            /// <summary>The line's text, line break included.</summary>
+            public string Text => _owner.Plain.Substring(Position, EndPosition - Position);
+
             public void MarkerAdd(int marker)
             {
                 _owner._markers.Add(new KeyValuePair<int, int>(_index, marker));

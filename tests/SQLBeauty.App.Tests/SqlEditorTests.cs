@@ -18,5 +18,16 @@ namespace SQLBeauty.App.Tests
                 Assert.Equal(text, editor.Text);
             }
         }
+
+        [Fact]
+        public void GoToLineColumn_ColumnPastTheLineEndStaysOnThatLine()
+        {
+            using (var editor = new SqlEditor())
+            {
+                editor.Text = "select 1\nfrom t\nwhere a = 1";
+                editor.GoToLineColumn(2, 40);
+                Assert.Equal(editor.Lines[1].Position + 6, editor.SelectionStart);
+            }
+        }
     }
 }

@@ -221,7 +221,8 @@ namespace SQLBeauty.App.Controls
 
             int colIndex = Math.Max(0, column1Based - 1);
             int pos = Lines[lineIndex].Position + colIndex;
-            if (pos > TextLength) pos = TextLength;
+            int lineEnd = Lines[lineIndex].Position + Lines[lineIndex].Text.TrimEnd('\r', '\n').Length;
+            if (pos > lineEnd) pos = lineEnd;
 
             GotoPosition(pos);
             ScrollCaret();
