@@ -40,6 +40,8 @@ namespace SQLBeauty.Core.Tests
                 + "SELECT id, data->>'name' AS name FROM items WHERE price::NUMERIC > 10 ORDER BY id; COPY items(id, name) FROM STDIN;\n"
                 + "1\tapple\n\\.",
                 Run("postgresql", sql, true).FormattedSql);
+            Assert.Contains("tags[1],", Run("postgresql", "select tags[1], id from items", false).FormattedSql);
+            Assert.Contains("[1],", Run("postgresql", "select tags[1], id from items", true).FormattedSql);
         }
 
         [Fact]
@@ -90,6 +92,18 @@ namespace SQLBeauty.Core.Tests
             Assert.Equal(
                 "SELECT a.id\nFROM a\n    LEFT OUTER JOIN b ON a.id = b.id\nWHERE a.x = 1 AND\n    b.y = 2 OR\n    b.z = 3\n",
                 Run(id, "select a.id from a left outer join b on a.id = b.id where a.x = 1 and b.y = 2 or b.z = 3", false, options).FormattedSql);
+        }
+
+        [Theory]
+        [InlineData("mysql")]
+        [InlineData("sqlite")]
+        [InlineData("postgresql")]
+        [InlineData("oracle")]
+        public void NestedParenthesesOpenWithoutASpaceBetween(string id)
+        {
+            Assert.Equal(
+                "SELECT a\nFROM t\nWHERE ((a = 1 OR b = 2))\n",
+                Run(id, "select a from t where ((a = 1 or b = 2))", false).FormattedSql);
         }
 
         [Theory]

@@ -1,3 +1,4 @@
+using SQLBeauty.Core.Dialects.MySql;
 using Xunit;
 using static SQLBeauty.Core.Tests.DialectFormatterTests;
 
@@ -38,6 +39,14 @@ namespace SQLBeauty.Core.Tests
                 + "WHERE u.created >= date_sub(now(), INTERVAL 30 DAY) GROUP BY u.id; "
                 + "ALTER TABLE users ADD COLUMN nickname VARCHAR(50) NOT NULL DEFAULT '', ADD INDEX idx_nick(nickname);",
                 Run("mysql", Script, true).FormattedSql);
+        }
+
+        [Fact]
+        public void CustomDelimiter_EndsStatementsAfterVariablesAndNumbers()
+        {
+            const string sql = "DELIMITER $$\nselect @total$$\nselect 10$$\nDELIMITER ;\n";
+            Assert.Equal("SELECT @total; SELECT 10;", Run("mysql", sql, true).FormattedSql);
+            Assert.Contains(MySqlDelimiterPreprocessor.Tokenize(sql), t => t.Kind == MySqlTokenKind.Number && t.Text == "10");
         }
 
         [Fact]

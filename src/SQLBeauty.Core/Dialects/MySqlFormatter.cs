@@ -1021,7 +1021,7 @@ namespace SQLBeauty.Core.Dialects
                     return;
                 }
 
-                if (this._sb.Length > 0 && this._sb[this._sb.Length - 1] == ' ')
+                if (this._sb.Length > 0 && (this._sb[this._sb.Length - 1] == ' ' || this._sb[this._sb.Length - 1] == '('))
                 {
                     return;
                 }

@@ -817,7 +817,7 @@ namespace SQLBeauty.Core.Dialects
             {
                 if (_atLineStart) return;
                 if (_glueNext) return;
-                if (_sb.Length > 0 && _sb[_sb.Length - 1] == ' ') return;
+                if (_sb.Length > 0 && (_sb[_sb.Length - 1] == ' ' || _sb[_sb.Length - 1] == '(')) return;
                 _sb.Append(' ');
             }
 

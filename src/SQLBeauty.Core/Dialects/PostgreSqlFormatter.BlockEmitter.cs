@@ -596,7 +596,7 @@ namespace SQLBeauty.Core.Dialects {
                 if (_sb.Length > 0) {
                     char last = _sb[_sb.Length - 1];
 
-                    if (last == ' ' || last == '\t' || last == '\n' || last == '(' || last == '.') {
+                    if (last == ' ' || last == '\t' || last == '\n' || last == '(' || last == '[' || last == '{' || last == '.') {
                         return;
                     }
                 }
@@ -609,7 +609,7 @@ namespace SQLBeauty.Core.Dialects {
                     return;
                 }
 
-                if (_sb.Length > 0 && _sb[_sb.Length - 1] == ' ') {
+                if (_sb.Length > 0 && (_sb[_sb.Length - 1] == ' ' || _sb[_sb.Length - 1] == '(')) {
                     return;
                 }
 

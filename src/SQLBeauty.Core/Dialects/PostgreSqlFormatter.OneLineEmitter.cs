@@ -101,7 +101,7 @@ namespace SQLBeauty.Core.Dialects {
                         return true;
                     }
 
-                    if (curr.Text == ")" || curr.Text == "," || curr.Text == ";") {
+                    if (curr.Text == ")" || curr.Text == "]" || curr.Text == "}" || curr.Text == "," || curr.Text == ";") {
                         return false;
                     }
                 }

@@ -746,7 +746,7 @@ namespace SQLBeauty.Core.Dialects
                     return;
                 }
 
-                if (_sb.Length > 0 && _sb[_sb.Length - 1] == ' ')
+                if (_sb.Length > 0 && (_sb[_sb.Length - 1] == ' ' || _sb[_sb.Length - 1] == '('))
                 {
                     return;
                 }

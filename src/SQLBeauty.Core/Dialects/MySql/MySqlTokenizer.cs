@@ -307,16 +307,17 @@ namespace SQLBeauty.Core.Dialects.MySql
 
             return new MySqlToken(MySqlTokenKind.DelimiterDirective, directiveText, startLine, startCol, startPos);
         }
-        private bool MatchesCustomDelimiter()
+        private bool MatchesCustomDelimiter(int offset = 0)
         {
             string delim = _currentDelimiter;
-            if (_pos + delim.Length > _src.Length)
+            int at = _pos + offset;
+            if (at + delim.Length > _src.Length)
             {
                 return false;
             }
             for (int i = 0; i < delim.Length; i++)
             {
-                if (_src[_pos + i] != delim[i])
+                if (_src[at + i] != delim[i])
                 {
                     return false;
                 }
@@ -324,7 +325,7 @@ namespace SQLBeauty.Core.Dialects.MySql
             char firstChar = delim[0];
             if (IsIdentifierStart(firstChar) || IsDigit(firstChar))
             {
-                int afterInput = _pos + delim.Length;
+                int afterInput = at + delim.Length;
                 if (afterInput >= _src.Length)
                 {
                     return true;
@@ -475,6 +476,10 @@ namespace SQLBeauty.Core.Dialects.MySql
             {
                 while (_pos < _src.Length && (IsIdentifierPart(_src[_pos]) || _src[_pos] == '.'))
                 {
+                    if (_currentDelimiter.Length > 0 && _currentDelimiter != ";" && MatchesCustomDelimiter())
+                    {
+                        break;
+                    }
                     sb.Append(_src[_pos]);
                     Advance();
                 }
@@ -585,6 +590,10 @@ namespace SQLBeauty.Core.Dialects.MySql
             int peekEnd = _pos;
             while (peekEnd < _src.Length && IsIdentifierPart(_src[peekEnd]))
             {
+                if (peekEnd > _pos && _currentDelimiter.Length > 0 && _currentDelimiter != ";" && MatchesCustomDelimiter(peekEnd - _pos))
+                {
+                    break;
+                }
                 peekEnd++;
             }
 
